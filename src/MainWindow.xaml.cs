@@ -183,14 +183,17 @@ namespace RenveRel._2
             {
                 // This queries every PnP entity, not just ports; callers filter. If WMI fails, it
                 // returns an empty array, so no ports are listed.
-                ManagementObjectSearcher portSeacher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPEntity");
-                List<ManagementObject> PortsRaw = new List<ManagementObject>();
-                foreach (ManagementObject p in portSeacher.Get())
+                using (ManagementObjectSearcher portSeacher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPEntity"))
+                using (ManagementObjectCollection portsFound = portSeacher.Get())
                 {
-                    PortsRaw.Add(p);
-                }
+                    List<ManagementObject> PortsRaw = new List<ManagementObject>();
+                    foreach (ManagementObject p in portsFound)
+                    {
+                        PortsRaw.Add(p);
+                    }
 
-                return PortsRaw.ToArray();
+                    return PortsRaw.ToArray();
+                }
             }
             catch (Exception e)
             {
@@ -261,7 +264,7 @@ namespace RenveRel._2
                     Connected = true;
                     DisableBtVersionRb();
                     // Polling starts before the read loop. The timer resends the query every 0.5 s
-                    // until the first name reply stops it.
+                    // until the first name reply stops it or the connection ends.
                     SetTimer();
                     UsbConnectimer.Start();
                     // UpdateMessageBox loops forever and only ends by throwing. When Disconnect
@@ -273,6 +276,8 @@ namespace RenveRel._2
 
                 catch (Exception)
                 {
+                    // The connection has ended, so the startup polling ends with it.
+                    UsbConnectimer?.Dispose();
                     Btn_Connect.Content = "Connect";
                     sp.Close();
                     Connected = false;
@@ -488,50 +493,61 @@ namespace RenveRel._2
             // Controls are re-enabled by setProgBartoZero when the button's 2 s storyboard
             // completes, not when the module answers.
             DisableControlsSending();
-            if (BtoneV2Pluged) /** Blueton V2 plugged **/
+            try
             {
-                sp.Write("*AT+NAME=" + TxtBx_Name.Text + "%");
-                sp.Write("*AT+PIN=" + TxtBx_PIN.Text + "%");
-                // If neither pairing radio is checked, no SSP command is sent. The same holds for
-                // visibility and pair memory, so cleared settings leave the module's value
-                // unchanged.
-                if (Rb_SimpPair.IsChecked == true)
-                    sp.Write("*AT+SSP=1%");
-                else if (Rb_PinPair.IsChecked == true)
-                    sp.Write("*AT+SSP=0%");
+                if (BtoneV2Pluged) /** Blueton V2 plugged **/
+                {
+                    sp.Write("*AT+NAME=" + TxtBx_Name.Text + "%");
+                    sp.Write("*AT+PIN=" + TxtBx_PIN.Text + "%");
+                    // If neither pairing radio is checked, no SSP command is sent. The same holds for
+                    // visibility and pair memory, so cleared settings leave the module's value
+                    // unchanged.
+                    if (Rb_SimpPair.IsChecked == true)
+                        sp.Write("*AT+SSP=1%");
+                    else if (Rb_PinPair.IsChecked == true)
+                        sp.Write("*AT+SSP=0%");
 
-                if (Rb_hidden.IsChecked == true)
-                    sp.Write("/11\r");
-                else if (Rb_visible.IsChecked == true)
-                    sp.Write("/10\r");
+                    if (Rb_hidden.IsChecked == true)
+                        sp.Write("/11\r");
+                    else if (Rb_visible.IsChecked == true)
+                        sp.Write("/10\r");
 
-                if (Rb_Pair_keep.IsChecked == true)
-                    sp.Write("/a0\r");
-                else if (Rb_Pair_clear.IsChecked == true)
-                    sp.Write("/a1\r");
-                // The brightness goes as one raw byte between "/7" and "\r", not as text. Before
-                // any selection, the initial 255 (0xFF) is sent.
-                sp.Write("/7");
-                sp.Write(SelectedLedBrig_P, 0, SelectedLedBrig_P.Length);
-                sp.Write("\r");
+                    if (Rb_Pair_keep.IsChecked == true)
+                        sp.Write("/a0\r");
+                    else if (Rb_Pair_clear.IsChecked == true)
+                        sp.Write("/a1\r");
+                    // The brightness goes as one raw byte between "/7" and "\r", not as text. Before
+                    // any selection, the initial 255 (0xFF) is sent.
+                    sp.Write("/7");
+                    sp.Write(SelectedLedBrig_P, 0, SelectedLedBrig_P.Length);
+                    sp.Write("\r");
 
-                sp.Write("/9\r");
-                sp.Write("/5\r");           
-            }
-            else/** Blueton V1 plugged **/
-            {
-                // V1 commands are sent in this order: set the name, then "*WRITE", then "*RESET".
-                sp.Write("*SET NAME=" + TxtBx_Name.Text + "\r");
-                sp.Write("*WRITE\r");
-                sp.Write("*RESET\r");
+                    sp.Write("/9\r");
+                    sp.Write("/5\r");           
+                }
+                else/** Blueton V1 plugged **/
+                {
+                    // V1 commands are sent in this order: set the name, then "*WRITE", then "*RESET".
+                    sp.Write("*SET NAME=" + TxtBx_Name.Text + "\r");
+                    sp.Write("*WRITE\r");
+                    sp.Write("*RESET\r");
                 
-                // V1 has no cleared state here: anything other than Visible, including no choice,
-                // sends the hidden command.
-                if (Rb_visible.IsChecked == true)
-                    sp.Write("/10\r");
-                else
-                    sp.Write("/11\r");
-                sp.Write("/9\r");
+                    // V1 has no cleared state here: anything other than Visible, including no choice,
+                    // sends the hidden command.
+                    if (Rb_visible.IsChecked == true)
+                        sp.Write("/10\r");
+                    else
+                        sp.Write("/11\r");
+                    sp.Write("/9\r");
+                }
+            }
+            catch (Exception)
+            {
+                sp.Close();
+                DisableControls();
+                Btn_Connect.Content = "Connect";
+                Connected = false;
+                EnableBtVersionRb();
             }
         }
 
