@@ -543,11 +543,9 @@ namespace RenveRel._2
             }
             catch (Exception)
             {
+                // Closing the port ends the pending read, and its catch in Btn_Connect_Click resets
+                // the form to disconnected.
                 sp.Close();
-                DisableControls();
-                Btn_Connect.Content = "Connect";
-                Connected = false;
-                EnableBtVersionRb();
             }
         }
 
