@@ -48,7 +48,7 @@ namespace RenveRel._2
 
             // This builds nine entries, "1 (low)" through "9 (high)". List index 0..8 must stay in
             // step with the byte table in CBox_LEDBrightP_SelectionChanged and the "d…" table in
-            // UpdateMessageBox.
+            // UpdateFormFromReplies.
             for (int i = 1; i < 10; i++)
             {
                 string rangeText;
@@ -267,11 +267,11 @@ namespace RenveRel._2
                     // until the first name reply stops it or the connection ends.
                     SetTimer();
                     UsbConnectimer.Start();
-                    // UpdateMessageBox loops forever and only ends by throwing. When Disconnect
+                    // UpdateFormFromReplies loops forever and only ends by throwing. When Disconnect
                     // closes the port, the pending read fails and lands in the catch below. A
                     // malformed reply does the same, so a bad line also resets the UI to
                     // disconnected.
-                    await UpdateMessageBox().ConfigureAwait(true);
+                    await UpdateFormFromReplies().ConfigureAwait(true);
                 }
 
                 catch (Exception)
@@ -594,7 +594,7 @@ namespace RenveRel._2
             GetBtSettingsInit();
 
         }
-        public async System.Threading.Tasks.Task UpdateMessageBox()
+        public async System.Threading.Tasks.Task UpdateFormFromReplies()
         {
             while (true)
             {
@@ -763,14 +763,14 @@ namespace RenveRel._2
             do
             {
 
-                // ConfigureAwait(false) is used only inside this reader. UpdateMessageBox awaits
+                // ConfigureAwait(false) is used only inside this reader. UpdateFormFromReplies awaits
                 // with ConfigureAwait(true), so its control updates still run on the UI thread.
                 await serialPort.BaseStream.ReadAsync(buffer, 0, 1).ConfigureAwait(false);
                 result += serialPort.Encoding.GetString(buffer);
 
                 // V2 replies end at serialPort.NewLine, and one more trailing character is cut
                 // off, the "\r" before it. A line with an unknown prefix returns an empty string,
-                // which UpdateMessageBox ignores.
+                // which UpdateFormFromReplies ignores.
                 if (BtoneV2Pluged)
                 {
                     if (result.EndsWith(serialPort.NewLine))
