@@ -19,7 +19,7 @@ namespace RenveRel._2
         private readonly List<BTone> LedBrightnessP_Values = new List<BTone>();
         private static System.Timers.Timer UsbConnectimer;
 
-        private USB_Port SelPortName;
+        private USB_Port SelPort;
         private BTone ConnectedBTone;
 
         private readonly SerialPort sp = new SerialPort();
@@ -210,7 +210,7 @@ namespace RenveRel._2
             // Clearing the list when the drop-down opens also raises this handler with a null
             // item. A connect attempt with no selection then ends in the catch block of
             // Btn_Connect_Click.
-            SelPortName = CBox_UsbPort.SelectedItem as USB_Port;
+            SelPort = CBox_UsbPort.SelectedItem as USB_Port;
             Btn_Connect.IsEnabled = true;
 
         }
@@ -248,14 +248,14 @@ namespace RenveRel._2
                     // USB_Port.USB_BaudRate is not consulted.
                     if (BtoneV2Pluged)
                     {
-                        sp.PortName = SelPortName.USB_PortName;
+                        sp.PortName = SelPort.USB_PortName;
                         sp.BaudRate = 57600;
                         sp.Open();
                         progressBarUsb.IsIndeterminate = true;
                     }
                     else
                     {
-                        sp.PortName = SelPortName.USB_PortName;
+                        sp.PortName = SelPort.USB_PortName;
                         sp.BaudRate = 9600;
                         sp.Open();
                     }
